@@ -134,7 +134,7 @@ namespace FWDetect_TGL
                 WindowStyle = ProcessWindowStyle.Hidden,
                 CreateNoWindow = true,
                 UseShellExecute = false,
-                WorkingDirectory = Directory.GetCurrentDirectory() + "\\",
+                WorkingDirectory = Directory.GetCurrentDirectory(),
                 RedirectStandardOutput = true
             };
 
