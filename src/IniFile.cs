@@ -26,14 +26,14 @@ namespace FWDetect_TGL
                     s = s.Substring(0, iComment);
                 }
                 s = s.Trim();
+                int iEquals = s.IndexOf('=');
 
                 if (s.StartsWith("[") && s.EndsWith("]"))
                 {
                     sSection = s.Substring(1, s.Length - 2).Trim();
                 }
-                else if (s.Contains("="))
+                else if (iEquals >= 0)
                 {
-                    int iEquals = s.IndexOf('=');
                     m_values[sSection + "]" + s.Substring(0, iEquals).Trim()] = s.Substring(iEquals + 1).Trim();
                 }
             }
