@@ -63,8 +63,9 @@ namespace FWDetect_TGL.Tests
             File.Delete(log);
 
             Assert.Equal(0, Start("/fw 16.0.0.0 /fwcode ME /logfile jobtest", "STUB_ME_FW", "15.0.22.1654"));
-            Assert.Contains("Firmware update applicable", File.ReadAllText(log));
-            Assert.Contains("ME FW Version: 15.0.22.1654", File.ReadAllText(log));
+            string message = File.ReadAllText(log);
+            Assert.Contains("Firmware update applicable", message);
+            Assert.Contains("ME FW Version: 15.0.22.1654", message);
         }
 
         [Theory]
