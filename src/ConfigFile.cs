@@ -101,25 +101,25 @@ namespace FWDetect_TGL
                 }
 
                 // Only the first two characters of the major version count: 11 maps to x64_7, 12
-                // to x64_9, 14 to x64_10, 15 to x64_11 and 16 to x64_12. Any other major leaves
-                // MEInfo null. A version shorter than two characters throws here.
-                if (sVersion[0].Equals('1') && sVersion[1].Equals('1'))
+                // to x64_9, 14 to x64_10, 15 to x64_11 and 16 to x64_12. Any other major, or no
+                // version, leaves MEInfo null for the processor generation below.
+                if (sVersion.StartsWith("11"))
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_7", "").Trim();
                 }
-                else if (sVersion[0].Equals('1') && sVersion[1].Equals('2'))
+                else if (sVersion.StartsWith("12"))
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_9", "").Trim();
                 }
-                else if (sVersion[0].Equals('1') && sVersion[1].Equals('4'))
+                else if (sVersion.StartsWith("14"))
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_10", "").Trim();
                 }
-                else if (sVersion[0].Equals('1') && sVersion[1].Equals('5'))
+                else if (sVersion.StartsWith("15"))
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_11", "").Trim();
                 }
-                else if (sVersion[0].Equals('1') && sVersion[1].Equals('6'))
+                else if (sVersion.StartsWith("16"))
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_12", "").Trim();
                 }
@@ -136,7 +136,8 @@ namespace FWDetect_TGL
                     Console.WriteLine("Error: The .xml and .txt files are missing.");
                 }
             }
-            else
+
+            if (MEInfo == null)
             {
                 int g = 0;
                 ProcessorCheck obj = new ProcessorCheck(GlobalVar.LogTitle, GlobalVar.CreateLogfile);

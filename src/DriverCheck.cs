@@ -122,6 +122,9 @@ namespace FWDetect_TGL
                     string line = Proc.StandardOutput.ReadLine();
                     sSilentMessage = sSilentMessage + Environment.NewLine + line;
                 }
+
+                Proc.WaitForExit();
+                iReturn = Proc.ExitCode;
             }
             catch (System.Exception ex)
             {
@@ -129,8 +132,6 @@ namespace FWDetect_TGL
                 ModuleName = gLabelMain + sError;
             }
 
-            Proc.WaitForExit();
-            iReturn = Proc.ExitCode;
             Proc.Close();
 
             return iReturn;

@@ -131,7 +131,7 @@ namespace FWDetect_TGL
             {
                 ErrorMessage = "\nIncorrect or missing paramaters.";
                 ReturnCode = false;
-                LogWriter logger = new LogWriter(ResultMessage, sLogTitle, createLogFile);
+                LogWriter logger = new LogWriter(ErrorMessage, sLogTitle, createLogFile);
             }
         }
     }

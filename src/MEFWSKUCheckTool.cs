@@ -142,6 +142,9 @@ namespace FWDetect_TGL
                     string line = Proc.StandardOutput.ReadLine();
                     sSilentMessage = sSilentMessage + Environment.NewLine + line;
                 }
+
+                Proc.WaitForExit();
+                iReturn = Proc.ExitCode;
             }
             catch (System.Exception ex)
             {
@@ -149,8 +152,6 @@ namespace FWDetect_TGL
                 MainLabel = gLabelMain + sError;
             }
 
-            Proc.WaitForExit();
-            iReturn = Proc.ExitCode;
             Proc.Close();
 
             return iReturn;

@@ -100,7 +100,7 @@ namespace FWDetect_TGL
                         CurrentVersion = CurrentVersion.Trim();
                         MEInfoVersion = CurrentVersion;
 
-                        ExitCode = 1;
+                        ExitCode = string.IsNullOrEmpty(CurrentVersion) ? iError : 1;
                     }
                     catch (System.Exception ex)
                     {
@@ -151,6 +151,9 @@ namespace FWDetect_TGL
                     string line = Proc.StandardOutput.ReadLine();
                     sSilentMessage = sSilentMessage + Environment.NewLine + line;
                 }
+
+                Proc.WaitForExit();
+                iReturn = Proc.ExitCode;
             }
             catch (System.Exception ex)
             {
@@ -158,8 +161,6 @@ namespace FWDetect_TGL
                 MEInfoVersion = gLabelMain + sError;
             }
 
-            Proc.WaitForExit();
-            iReturn = Proc.ExitCode;
             Proc.Close();
 
             return iReturn;

@@ -203,14 +203,15 @@ namespace FWDetect_TGL
                     if (sName.Trim() == "")
                     {
                         SelectQuery query = new SelectQuery("Win32_Processor");
-                        ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-                        ManagementObjectCollection Windows = searcher.Get();
-
-                        foreach (ManagementObject mObject in Windows)
+                        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+                        using (ManagementObjectCollection Windows = searcher.Get())
                         {
-                            // When there are several processor instances, the last one's name is
-                            // kept.
-                            sName = (string)mObject["Name"];
+                            foreach (ManagementObject mObject in Windows)
+                            {
+                                // When there are several processor instances, the last one's
+                                // name is kept.
+                                sName = (string)mObject["Name"];
+                            }
                         }
                     }
 
@@ -226,6 +227,11 @@ namespace FWDetect_TGL
                         sSilentMessage = sSilentMessage + Environment.NewLine + line;
                     }
                 }
+
+                // Output is read to the end before waiting, so a full pipe buffer cannot hold up
+                // the child.
+                Proc.WaitForExit();
+                iReturn = Proc.ExitCode;
             }
             catch (Exception ex)
             {
@@ -233,10 +239,6 @@ namespace FWDetect_TGL
                 ProcessorName = gLabelMain + sError;
             }
 
-            // Output is read to the end before waiting, so a full pipe buffer cannot hold up the
-            // child.
-            Proc.WaitForExit();
-            iReturn = Proc.ExitCode;
             Proc.Close();
 
             return iReturn;

@@ -11,7 +11,7 @@ namespace FWDetect_TGL.Tests
     public class JobTests
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-        static readonly string Stubs = Path.Combine(Root, "stubs");
+        internal static readonly string Stubs = Path.Combine(Root, "stubs");
 
         static int Start(string args, out string output, params string[] variables)
         {
@@ -100,20 +100,68 @@ namespace FWDetect_TGL.Tests
             Assert.Equal(20, Start("/fw 16.0.0.0 /fwcode ME", "STUB_POWER_SUPPLY", power));
         }
 
+        static readonly string Dir = Path.GetDirectoryName(typeof(ParseSKU).Assembly.Location);
+        static readonly string SystemPath = Environment.GetEnvironmentVariable("PATH");
+
+        static void Link(string target, string name)
+        {
+            Process.Start("ln", "-sf " + target + " " + name).WaitForExit();
+        }
+
+        /// <summary>
+        /// Runs the program's classes in this process as stubs/start runs the exe: in the exe's
+        /// folder with the MEInfo stand-in beside it, on the device that stubs/start describes,
+        /// with the given folder first on PATH.
+        /// </summary>
+        internal static void InProcess(string path)
+        {
+            Link(Stubs + "/MEInfo", Dir + "/MEInfo64_11.exe");
+            Directory.SetCurrentDirectory(Dir);
+            Environment.SetEnvironmentVariable("PATH", path + ":" + SystemPath);
+            Environment.SetEnvironmentVariable("STUB_CPU", "Intel(R) Core(TM) i7-1185G7 @ 3.00GHz");
+            Environment.SetEnvironmentVariable("STUB_ME_FW", "15.0.22.1654");
+            Environment.SetEnvironmentVariable("STUB_FWSTS3", "0x00000020");
+        }
+
         [Fact]
         public void ParseSkuGivesTheSkuThatTheToolsRead()
         {
-            string dir = Path.GetDirectoryName(typeof(ParseSKU).Assembly.Location);
-            Process.Start("ln", "-sf " + Stubs + "/MEInfo " + dir + "/MEInfo64_11.exe").WaitForExit();
-            Directory.SetCurrentDirectory(dir);
-            Environment.SetEnvironmentVariable("PATH", Stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
-            Environment.SetEnvironmentVariable("STUB_ME_FW", "15.0.22.1654");
+            InProcess(Stubs);
             Environment.SetEnvironmentVariable("STUB_FWSTS3", "0x00000030");
 
             ParseSKU ps = new ParseSKU(new[] { "/sku" });
-            Environment.SetEnvironmentVariable("STUB_FWSTS3", null);
             Assert.Equal(0, ps.ExitCode);
             Assert.Equal(3, ps.SKUVersion);
+        }
+
+        [Fact]
+        public void ToolsThatFailTakeTheErrorPath()
+        {
+            // Without the detection tool MEInfo is chosen by the processor generation.
+            string bin = Path.Combine(Path.GetTempPath(), "fwdetect_bin");
+            Directory.CreateDirectory(bin);
+            Link(Stubs + "/cmd.exe", bin);
+            Link(Stubs + "/wmic", bin);
+            Link(Stubs + "/findstr", bin);
+            InProcess(bin);
+            Assert.Equal(2, new MEFWSKUCheckTool().ExitCode);
+
+            // Without cmd.exe neither the driver nor the processor can be queried.
+            Link(Stubs + "/driverquery", "'" + Dir + "/C:\\Windows\\System32\\driverquery.exe'");
+            File.Delete(bin + "/cmd.exe");
+            InProcess(bin);
+            Assert.Equal(8193, new DriverCheck().ExitCode);
+            Assert.Throws<ArgumentNullException>(() => new ConfigFile(Dir + "/fwdetect_Config.ini"));
+
+            // An MEInfo that cannot run gives 0, as does one that prints no version.
+            InProcess(Stubs);
+            File.Delete(Dir + "/MEInfo64_11.exe");
+            File.WriteAllText(Dir + "/MEInfo64_11.exe", "");
+            Assert.Equal(0, new MEFWVersionCheck("", false, "ME").ExitCode);
+
+            InProcess(Stubs);
+            Environment.SetEnvironmentVariable("STUB_ME_FW", "");
+            Assert.Equal(0, new MEFWVersionCheck("", false, "ME").ExitCode);
         }
     }
 }

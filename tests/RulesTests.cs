@@ -42,6 +42,12 @@ namespace FWDetect_TGL.Tests
             Assert.Equal("info12.exe", new ConfigFile(file).MEInfo);
             Assert.False(File.Exists(report));
             Assert.False(File.Exists(report.Replace(".xml", ".log")));
+
+            // A report without a version leaves the choice to the processor generation.
+            File.WriteAllText(report, "<System>\n</System>\n");
+            JobTests.InProcess(JobTests.Stubs);
+            Assert.Equal("info11.exe", new ConfigFile(file).MEInfo);
+            Assert.False(File.Exists(report));
         }
 
         [Theory]
