@@ -35,7 +35,7 @@ namespace FWDetect_TGL
             get;
         }
 
-        public ConfigFile(string sFile, int iMEInfoWin)
+        public ConfigFile(string sFile, int iSKU)
         {
             IniFile myIni = new IniFile(sFile, ";");
 
@@ -44,7 +44,7 @@ namespace FWDetect_TGL
 
             // 3 is the Corporate code that MEFWSKUCheckTool returns. Every other value selects the
             // Consumer binary.
-            if (iMEInfoWin == 3)
+            if (iSKU == 3)
             {
                 Bin = myIni.GetValue("Bin", "Corporate", "").Trim();
             }
@@ -89,13 +89,13 @@ namespace FWDetect_TGL
                 string[] temp = System.IO.File.ReadAllLines(file);
                 string sVersion = "";
 
-                foreach (string T in temp)
+                foreach (string line in temp)
                 {
-                    if (T.Contains("<FW_Version>"))
+                    if (line.Contains("<FW_Version>"))
                     {
                         // For example, "<FW_Version>15.0.22.1654</FW_Version>" becomes
                         // "15.0.22.1654". If several lines match, the last one wins.
-                        sVersion = T.Replace("<FW_Version>", "").Trim();
+                        sVersion = line.Replace("<FW_Version>", "").Trim();
                         sVersion = sVersion.Replace("</FW_Version>", "").Trim();
                     }
                 }
@@ -139,35 +139,35 @@ namespace FWDetect_TGL
 
             if (MEInfo == null)
             {
-                int g = 0;
-                ProcessorCheck obj = new ProcessorCheck(GlobalVar.LogTitle, GlobalVar.CreateLogfile);
+                int iGen = 0;
+                ProcessorCheck processor = new ProcessorCheck(GlobalVar.LogTitle, GlobalVar.CreateLogfile);
                 // int.Parse throws when processor detection failed and ProcessorGen is null. The
                 // exception reaches the caller.
-                g = int.Parse(obj.ProcessorGen);
+                iGen = int.Parse(processor.ProcessorGen);
 
-                if (g == 12)
+                if (iGen == 12)
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_12", "").Trim();
                 }
-                else if (g == 11)
+                else if (iGen == 11)
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_11", "").Trim();
                 }
-                else if (g == 10)
+                else if (iGen == 10)
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_10", "").Trim();
                 }
-                else if (g == 9)
+                else if (iGen == 9)
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_9", "").Trim();
                 }
-                else if (g <= 8)
+                else if (iGen <= 8)
                 {
                     MEInfo = myIni.GetValue("MEInfo", "x64_", "").Trim();
                 }
-                else if (g > 12)
+                else if (iGen > 12)
                 {
-                    MEInfo = myIni.GetValue("MEInfo", "x64_" + g.ToString(), "").Trim();
+                    MEInfo = myIni.GetValue("MEInfo", "x64_" + iGen.ToString(), "").Trim();
                 }
             }
         }

@@ -164,30 +164,30 @@ namespace FWDetect_TGL
         public bool checkRequiredFiles()
         {
             m_exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            bool g = false;
+            bool bExists = false;
 
-            ConfigFile obj = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
+            ConfigFile config = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
 
-            meInfo = obj.MEInfo.ToString();
+            meInfo = config.MEInfo.ToString();
 
-            string FilePath = Directory.GetCurrentDirectory() + "\\" + obj.MEInfo.ToString();
+            string FilePath = Directory.GetCurrentDirectory() + "\\" + config.MEInfo.ToString();
 
             if (File.Exists(FilePath))
             {
-                g = true;
+                bExists = true;
             }
             else
             {
-                g = false;
+                bExists = false;
             }
 
-            if (!g)
+            if (!bExists)
             {
                 ExitCode = iError;
                 LogWriter logger = new LogWriter("The system cannot find the MEFWInfo64.exe/MEFWInfo64.exe executable file.");
             }
 
-            return g;
+            return bExists;
         }
     }
 }

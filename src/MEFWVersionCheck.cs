@@ -18,7 +18,7 @@ namespace FWDetect_TGL
         readonly string sError = "Error";
         readonly int iError = 0;
 
-        readonly string sMEInfoVersion = "";
+        readonly string sVersionLabel = "";
         readonly int INVALID_PARAMETER = 723;
         private string m_exePath = string.Empty;
         string sLogTitle = string.Empty;
@@ -48,19 +48,19 @@ namespace FWDetect_TGL
             // default "" leads to INVALID_PARAMETER.
             if (sFWType.ToUpper() == "ME")
             {
-                sMEInfoVersion = "FW Version";
+                sVersionLabel = "FW Version";
             }
             else if(sFWType.ToUpper() == "TBT")
             {
-                sMEInfoVersion = "TBT FW Version";
+                sVersionLabel = "TBT FW Version";
             }
             else if (sFWType.ToUpper() == "ISHC")
             {
-                sMEInfoVersion = "ISHC FW Version";
+                sVersionLabel = "ISHC FW Version";
             }
             else
             {
-                sMEInfoVersion = "";
+                sVersionLabel = "";
             }
 
             m_exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
@@ -69,16 +69,16 @@ namespace FWDetect_TGL
             // This is built even for an invalid FWType. It deletes any XML report, so the
             // ConfigFile built in checkRequiredFiles takes MEInfo from the processor generation
             // instead.
-            ConfigFile obj = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
+            ConfigFile config = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
             string CurrentVersion = "";
 
-            if (!string.IsNullOrEmpty(sMEInfoVersion))
+            if (!string.IsNullOrEmpty(sVersionLabel))
             {
                 if (checkRequiredFiles())
                 {
                     // The label is quoted because it contains spaces, for example -feat "FW
                     // Version".
-                    ExecuteExeSimple(obj.MEInfo, "-feat \"" + sMEInfoVersion + "\"");
+                    ExecuteExeSimple(config.MEInfo, "-feat \"" + sVersionLabel + "\"");
                     string[] temp = new string[0];
 
                     try
@@ -88,9 +88,9 @@ namespace FWDetect_TGL
                         {
                             // For ME the match on "fw version" also hits "TBT FW Version" and
                             // "ISHC FW Version" lines, and the last match wins.
-                            if (s.ToLower().Contains(sMEInfoVersion.ToLower()))
+                            if (s.ToLower().Contains(sVersionLabel.ToLower()))
                             {
-                                CurrentVersion = s.Replace(sMEInfoVersion, "").Trim();
+                                CurrentVersion = s.Replace(sVersionLabel, "").Trim();
                             }
                         }
 
@@ -173,27 +173,27 @@ namespace FWDetect_TGL
         public bool checkRequiredFiles()
         {
             m_exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            bool g = false;
+            bool bExists = false;
 
-            ConfigFile obj = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
-            string FilePath = Directory.GetCurrentDirectory() + "\\" + obj.MEInfo.ToString();
+            ConfigFile config = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
+            string FilePath = Directory.GetCurrentDirectory() + "\\" + config.MEInfo.ToString();
 
             if (File.Exists(FilePath))
             {
-                g = true;
+                bExists = true;
             }
             else
             {
-                g = false;
+                bExists = false;
             }
 
-            if (!g)
+            if (!bExists)
             {
                 ExitCode = iError;
                 LogWriter logger = new LogWriter("The system cannot find the MEFWInfo64.exe/MEFWInfo64.exe executable file.", sLogTitle, bCreateLogFile);
             }
 
-            return g;
+            return bExists;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace FWDetect_TGL
 
             int iFWTag = 0;
             int iFWCodeTag = 2;
-            int iLogFileName = 4;
+            int iLogFileTag = 4;
 
             bool versionisvalid = false;
             int iResult = NOT_APPLICABLE;
@@ -117,7 +117,7 @@ namespace FWDetect_TGL
                         }
 
                     }
-                    else if (i == iLogFileName)
+                    else if (i == iLogFileTag)
                     {
                         if (args[i].ToLower() == "/logfile")
                         {
@@ -169,12 +169,12 @@ namespace FWDetect_TGL
             {
                 // CodeBase is a URI; Path.GetFileName still yields the executable's file name for
                 // the usage text.
-                String Ast = Path.GetFileName(Assembly.GetExecutingAssembly().CodeBase);
+                String sExeName = Path.GetFileName(Assembly.GetExecutingAssembly().CodeBase);
                 FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
                 String version = myFileVersionInfo.FileVersion;
 
                 Console.WriteLine("\nIntel" + FWCode + " FW Version  Detection Utility " + version + "\nEvritra Confidential\nCOPYRIGHT EVRITRA 2020 ALL RIGHTS RESERVED " +
-                                    "\n[Usage]\n\n\t" + Ast + " /fw <New FW version> /fwcode <FW Type> /logfile <Log File name>" +
+                                    "\n[Usage]\n\n\t" + sExeName + " /fw <New FW version> /fwcode <FW Type> /logfile <Log File name>" +
                                     "\n\nPerforms checking if the current FW version for the target device is less than the input FW version." +
                                     "\nReturns 0 if less than, else it will return non-zero values.\n" +
                                     "\nParameters:" +

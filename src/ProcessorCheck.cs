@@ -204,9 +204,9 @@ namespace FWDetect_TGL
                     {
                         SelectQuery query = new SelectQuery("Win32_Processor");
                         using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
-                        using (ManagementObjectCollection Windows = searcher.Get())
+                        using (ManagementObjectCollection Processors = searcher.Get())
                         {
-                            foreach (ManagementObject mObject in Windows)
+                            foreach (ManagementObject mObject in Processors)
                             {
                                 // When there are several processor instances, the last one's
                                 // name is kept.

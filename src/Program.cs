@@ -84,11 +84,11 @@ namespace FWDetect_TGL
                 MEFWSKUCheckTool skucheck = new MEFWSKUCheckTool();
                 // This ExitCode carries the detected SKU rather than a success flag; only 2
                 // (consumer) and 3 (corporate) continue.
-                int iSKUCheckSuccess = skucheck.ExitCode;
+                int iSKU = skucheck.ExitCode;
 
                 /// if SKU is consumer or corporate
-                if ((iSKUCheckSuccess == GlobalVar.SKU_CONSUMER) ||
-                    (iSKUCheckSuccess == GlobalVar.SKU_CORPORATE))
+                if ((iSKU == GlobalVar.SKU_CONSUMER) ||
+                    (iSKU == GlobalVar.SKU_CORPORATE))
                 {
                     /// Parse FW Version from input
                     ParseVersion pvc = new ParseVersion(args);
