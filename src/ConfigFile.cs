@@ -139,11 +139,10 @@ namespace FWDetect_TGL
 
             if (MEInfo == null)
             {
-                int iGen = 0;
                 ProcessorCheck processor = new ProcessorCheck(GlobalVar.LogTitle, GlobalVar.CreateLogfile);
                 // int.Parse throws when processor detection failed and ProcessorGen is null. The
                 // exception reaches the caller.
-                iGen = int.Parse(processor.ProcessorGen);
+                int iGen = int.Parse(processor.ProcessorGen);
 
                 if (iGen == 12)
                 {

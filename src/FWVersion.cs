@@ -44,13 +44,11 @@ namespace FWDetect_TGL
         {
             // For example, "16.1.25.2124" gives Major 16, Minor 1, Hotfix 25 and Build 2124.
             string[] sVersions = sVersion.Split('.');
-            int iTokenTotal = sVersion.Split('.').Length;
             int iFailed = 0;
-            string ResultMessage = "";
 
             // Exactly four tokens are required. "16.1.25" has three, and an empty string splits
             // into one, so both are rejected.
-            if (iTokenTotal == iTokenCount)
+            if (sVersions.Length == iTokenCount)
             {
                 for (int iTokenIndex = 0; iTokenIndex <= (iTokenCount - 1); iTokenIndex++)
                 {
@@ -120,11 +118,6 @@ namespace FWDetect_TGL
                         default:
                             break;
                     }
-                }
-
-                if (!string.IsNullOrEmpty(ResultMessage))
-                {
-                    LogWriter logger = new LogWriter(ResultMessage, sLogTitle, createLogFile);
                 }
             }
             else

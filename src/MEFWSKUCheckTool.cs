@@ -158,8 +158,7 @@ namespace FWDetect_TGL
         }
 
         /// <summary>
-        /// The tool is looked up in the current directory, not the executable's directory. A null
-        /// MEInfo makes ToString throw here, and this call is outside the constructor's try.
+        /// The tool is looked up in the current directory, not the executable's directory.
         /// </summary>
         public bool checkRequiredFiles()
         {
@@ -168,9 +167,9 @@ namespace FWDetect_TGL
 
             ConfigFile config = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
 
-            meInfo = config.MEInfo.ToString();
+            meInfo = config.MEInfo;
 
-            string FilePath = Directory.GetCurrentDirectory() + "\\" + config.MEInfo.ToString();
+            string FilePath = Directory.GetCurrentDirectory() + "\\" + config.MEInfo;
 
             if (File.Exists(FilePath))
             {

@@ -176,7 +176,7 @@ namespace FWDetect_TGL
             bool bExists = false;
 
             ConfigFile config = new ConfigFile(m_exePath + "\\fwdetect_Config.ini");
-            string FilePath = Directory.GetCurrentDirectory() + "\\" + config.MEInfo.ToString();
+            string FilePath = Directory.GetCurrentDirectory() + "\\" + config.MEInfo;
 
             if (File.Exists(FilePath))
             {

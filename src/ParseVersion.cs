@@ -13,7 +13,6 @@ namespace FWDetect_TGL
     /// </summary>
     public class ParseVersion
     {
-        int iTokenCount = 4;
         int APPLICABLE = 0;
         int NOT_APPLICABLE = 1;
         int INVALID_PARAMETER = 723;
@@ -32,7 +31,6 @@ namespace FWDetect_TGL
             bool versionisvalid = false;
             int iResult = NOT_APPLICABLE;
             string sFWVersion = string.Empty;
-            string LogTitle = string.Empty;
             string FWCode = string.Empty;
             int iParamCountWithLogFile = 6;
             CreateLogFile = false;
@@ -45,7 +43,7 @@ namespace FWDetect_TGL
                 {
                     if (i == iFWTag)
                     {
-                        if (!String.IsNullOrEmpty(args[i].ToString()))
+                        if (!String.IsNullOrEmpty(args[i]))
                         {
                             if (args[i].ToLower() == "/fw")
                             {
@@ -54,7 +52,7 @@ namespace FWDetect_TGL
                                 i++;
                                 if (i < args.Length)
                                 {
-                                    if (!String.IsNullOrEmpty(args[i].ToString()))
+                                    if (!String.IsNullOrEmpty(args[i]))
                                     {
                                         sFWVersion = args[i];
                                         FWVersionParsed = sFWVersion;
@@ -82,14 +80,14 @@ namespace FWDetect_TGL
                         }
                     }
                     else if (i == iFWCodeTag) {
-                        if (!String.IsNullOrEmpty(args[i].ToString()))
+                        if (!String.IsNullOrEmpty(args[i]))
                         {
                             if (args[i].ToLower() == "/fwcode")
                             {
                                 i++;
                                 if (i < args.Length)
                                 {
-                                    if (!string.IsNullOrEmpty(args[i].ToString()))
+                                    if (!string.IsNullOrEmpty(args[i]))
                                     {
                                         FWCode = args[i];
                                         FWType = FWCode;
@@ -129,9 +127,8 @@ namespace FWDetect_TGL
                                 Console.WriteLine("invalid logfile command");
                                 iResult = NOT_APPLICABLE;
                             }
-                            else if (!String.IsNullOrEmpty(args[i].ToString()))
+                            else if (!String.IsNullOrEmpty(args[i]))
                             {
-                                LogTitle = args[i];
                                 LogFileName = args[i];
                                 CreateLogFile = true;
                                 iResult = APPLICABLE;
@@ -197,12 +194,9 @@ namespace FWDetect_TGL
         /// </summary>
         public bool ValidateVersion(string sVersion)
         {
-            bool isValid = false;
-
             FWVersion fwCheckValidVer = new FWVersion(sVersion, "", false);
-            isValid = fwCheckValidVer.ReturnCode;
 
-            return isValid;
+            return fwCheckValidVer.ReturnCode;
         }
 
 
