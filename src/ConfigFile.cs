@@ -44,7 +44,7 @@ namespace FWDetect_TGL
 
             // 3 is the Corporate code that MEFWSKUCheckTool returns. Every other value selects the
             // Consumer binary.
-            if (iSKU == 3)
+            if (iSKU == GlobalVar.SKU_CORPORATE)
             {
                 Bin = myIni.GetValue("Bin", "Corporate", "").Trim();
             }

@@ -32,7 +32,7 @@ namespace FWDetect_TGL
             int iResult = NOT_APPLICABLE;
             string sFWVersion = string.Empty;
             string FWCode = string.Empty;
-            int iParamCountWithLogFile = 6;
+            int iParamCountWithLogFile = GlobalVar.MAX_FWDETECT_PARAM_COUNT;
             CreateLogFile = false;
             // Accepts 4 to 6 arguments here, while Main only lets 4 or 6 through, so a 5-argument
             // call never reaches this constructor from Main.

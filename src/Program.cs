@@ -52,7 +52,7 @@ namespace FWDetect_TGL
     if (dc.ExitCode == GlobalVar.DRIVER_ERROR)
     {
         iRetVal = GlobalVar.DRIVER_ERROR;
-        Console.WriteLine("8193");
+        Console.WriteLine(iRetVal);
     }
     else if (dc.ExitCode == GlobalVar.DRIVER_QUERY_ERROR)
     {
@@ -66,7 +66,7 @@ namespace FWDetect_TGL
         if (!GetPowerStatus())
         {
             iRetVal = GlobalVar.POWER_ERROR;
-            Console.WriteLine("20");
+            Console.WriteLine(iRetVal);
         }
         else
         {
@@ -111,7 +111,7 @@ namespace FWDetect_TGL
                     }
                     else
                     {
-                        if (pvc.ReturnCode && pvc.ReturnCodeLog == 0)
+                        if (pvc.ReturnCode && pvc.ReturnCodeLog == GlobalVar.APPLICABLE)
                         {
 
                             /// Create FW Versions
