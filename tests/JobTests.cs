@@ -149,7 +149,6 @@ namespace FWDetect_TGL.Tests
             // Without cmd.exe neither the driver nor the processor can be queried.
             Link(Stubs + "/driverquery", "'" + Dir + "/C:\\Windows\\System32\\driverquery.exe'");
             File.Delete(bin + "/cmd.exe");
-            InProcess(bin);
             Assert.Equal(8193, new DriverCheck().ExitCode);
             Assert.Throws<ArgumentNullException>(() => new ConfigFile(Dir + "/fwdetect_Config.ini"));
 
